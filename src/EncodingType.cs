@@ -95,10 +95,10 @@ namespace SQLMergeApp
                     charByteCounter--;
                 }
             }
-            // A sequence cut off at the end of the data throws instead of returning false.
+            // A sequence cut off at the end of the data is not UTF-8.
             if (charByteCounter > 1)
             {
-                throw new Exception("非预期的byte格式");
+                return false;
             } 
             return true;
         }

@@ -64,6 +64,9 @@ namespace SQLMergeApp.Tests
             Assert.Same(Encoding.Default, EncodingType.GetEncoding(path));
             File.WriteAllBytes(path, new byte[] { 0x41, 0x42, 0x43, 0xA9, 0x44 });
             Assert.Same(Encoding.Default, EncodingType.GetEncoding(path));
+            // GBK text whose last character looks like a cut-off UTF-8 sequence.
+            File.WriteAllBytes(path, new byte[] { 0x41, 0x42, 0x43, 0xE4, 0xB8 });
+            Assert.Same(Encoding.Default, EncodingType.GetEncoding(path));
             File.Delete(path);
         }
     }
