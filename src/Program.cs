@@ -54,9 +54,8 @@ namespace SQLMergeApp
             int mergeCount = 0;
             filesPath.ForEach(filePath =>
             {
-                // The match is case-insensitive. Earlier merged outputs in this folder also end in
-                // .sql, so a later run includes them.
-                if (filePath.EndsWith(".sql", StringComparison.CurrentCultureIgnoreCase))
+                // The match is case-insensitive. Earlier merged outputs of this tool are skipped.
+                if (filePath.EndsWith(".sql", StringComparison.CurrentCultureIgnoreCase) && !Path.GetFileName(filePath).StartsWith("sql合并文件_", StringComparison.Ordinal))
                 {
                     openEncoding = EncodingType.GetEncoding(filePath);
                     Console.WriteLine($"文件{++mergeCount}：{filePath.Replace(relativePath,"~/")}    文件编码：{ openEncoding.ToString().Replace("System.Text.", string.Empty)}");

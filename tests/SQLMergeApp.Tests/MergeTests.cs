@@ -22,6 +22,9 @@ namespace SQLMergeApp.Tests
             File.WriteAllText(Path.Combine(folder, "e.sql"), "SELECT 4; -- 国标", Encoding.GetEncoding(936));
             File.WriteAllText(Path.Combine(folder, "a_sub", "f.sql"), "SELECT 5; -- 大端", Encoding.BigEndianUnicode);
             File.WriteAllText(Path.Combine(folder, "notes.txt"), "不是脚本", Encoding.UTF8);
+            // An earlier run's output is not merged again.
+            string earlier = Path.Combine(folder, "sql合并文件_20260101000000.sql");
+            File.WriteAllText(earlier, "SELECT 0; -- 上次合并", Encoding.UTF8);
 
             var start = new ProcessStartInfo("mono", "SQLMergeApp.exe")
             {
@@ -41,7 +44,7 @@ namespace SQLMergeApp.Tests
             }
 
             Assert.Contains("共合并了5个文件", console);
-            string merged = Assert.Single(Directory.GetFiles(folder, "sql合并文件_*.sql"));
+            string merged = Assert.Single(Directory.GetFiles(folder, "sql合并文件_*.sql"), f => f != earlier);
             byte[] bytes = File.ReadAllBytes(merged);
             Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, bytes.Take(3));
             string text = Encoding.UTF8.GetString(bytes, 3, bytes.Length - 3);
