@@ -39,8 +39,7 @@ namespace SQLMergeApp
                 if (i > 3)
                 {
                     byte[] ss = r.ReadBytes(i);
-                    // The big-endian check also requires a zero third byte, not just FE FF.
-                    if (ss[0] == 0xFE && ss[1] == 0xFF && ss[2] == 0x00)
+                    if (ss[0] == 0xFE && ss[1] == 0xFF)
                     {
                         reVal = Encoding.BigEndianUnicode;
                     }
