@@ -38,16 +38,16 @@ namespace SQLMergeApp
                 int.TryParse(fs.Length.ToString(), out i);
                 if (i > 3)
                 {
-                    byte[] ss = r.ReadBytes(i);
-                    if (ss[0] == 0xFE && ss[1] == 0xFF)
+                    byte[] bytes = r.ReadBytes(i);
+                    if (bytes[0] == 0xFE && bytes[1] == 0xFF)
                     {
                         reVal = Encoding.BigEndianUnicode;
                     }
-                    else if (ss[0] == 0xFF && ss[1] == 0xFE)
+                    else if (bytes[0] == 0xFF && bytes[1] == 0xFE)
                     {
                         reVal = Encoding.Unicode;
                     }
-                    else if (ss[0] == 0xEF && ss[1] == 0xBB && ss[2] == 0xBF || IsUTF8Bytes(ss))
+                    else if (bytes[0] == 0xEF && bytes[1] == 0xBB && bytes[2] == 0xBF || IsUTF8Bytes(bytes))
                     {
                         reVal = Encoding.UTF8;
                     }
