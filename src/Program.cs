@@ -14,14 +14,14 @@ namespace SQLMergeApp
         /// Depth-first walk: a folder's files are added in sorted order before its subfolders, so
         /// the merge order is repeatable.
         /// </summary>
-        private static void LoadFilePaths(string path, List<string> filePath)
+        private static void LoadFilePaths(string path, List<string> filePaths)
         {
-            filePath.AddRange(Directory.GetFiles(path).OrderBy(m => m).ToList());
+            filePaths.AddRange(Directory.GetFiles(path).OrderBy(m => m).ToList());
             var dir = Directory.GetDirectories(path).OrderBy(m => m).ToList();
 
             dir.ForEach(m =>
             {
-                LoadFilePaths(m, filePath);
+                LoadFilePaths(m, filePaths);
             });
         }
         static void Main(string[] args)
@@ -31,7 +31,7 @@ namespace SQLMergeApp
             // works. The "~/" replacements then show paths relative to the tool's folder.
             string relativePath = AppDomain.CurrentDomain.BaseDirectory;
 
-            List<string> filesPath = new List<string>();
+            List<string> filePaths = new List<string>();
 
             Console.BackgroundColor = ConsoleColor.Yellow;
             Console.ForegroundColor = ConsoleColor.DarkGreen;
@@ -43,7 +43,7 @@ namespace SQLMergeApp
             Console.WriteLine("合并文件列表");
             //获取所有文件夹中的sql文件
 
-            LoadFilePaths(relativePath, filesPath);
+            LoadFilePaths(relativePath, filePaths);
 
             //每次拼接后自带换行
             StringBuilder contentSql = new StringBuilder();
@@ -52,7 +52,7 @@ namespace SQLMergeApp
             Encoding openEncoding = Encoding.Default;
 
             int mergeCount = 0;
-            filesPath.ForEach(filePath =>
+            filePaths.ForEach(filePath =>
             {
                 // The match is case-insensitive. Earlier merged outputs of this tool are skipped.
                 if (filePath.EndsWith(".sql", StringComparison.CurrentCultureIgnoreCase) && !Path.GetFileName(filePath).StartsWith("sql合并文件_", StringComparison.Ordinal))
