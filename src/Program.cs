@@ -29,7 +29,7 @@ namespace SQLMergeApp
 
             // The base directory ends with a separator, so the path concatenation for mergePath
             // works. The "~/" replacements then show paths relative to the tool's folder.
-            string relativePath = AppDomain.CurrentDomain.BaseDirectory;
+            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
             List<string> filePaths = new List<string>();
 
@@ -43,7 +43,7 @@ namespace SQLMergeApp
             Console.WriteLine("合并文件列表");
             //获取所有文件夹中的sql文件
 
-            LoadFilePaths(relativePath, filePaths);
+            LoadFilePaths(baseDirectory, filePaths);
 
             //每次拼接后自带换行
             StringBuilder contentSql = new StringBuilder();
@@ -58,7 +58,7 @@ namespace SQLMergeApp
                 if (filePath.EndsWith(".sql", StringComparison.CurrentCultureIgnoreCase) && !Path.GetFileName(filePath).StartsWith("sql合并文件_", StringComparison.Ordinal))
                 {
                     openEncoding = EncodingType.GetEncoding(filePath);
-                    Console.WriteLine($"文件{++mergeCount}：{filePath.Replace(relativePath,"~/")}    文件编码：{ openEncoding.ToString().Replace("System.Text.", string.Empty)}");
+                    Console.WriteLine($"文件{++mergeCount}：{filePath.Replace(baseDirectory,"~/")}    文件编码：{ openEncoding.ToString().Replace("System.Text.", string.Empty)}");
 
                     //以打开时编码的方式读取
                     string content = File.ReadAllText(filePath, openEncoding);
@@ -67,17 +67,17 @@ namespace SQLMergeApp
                     contentSql.AppendLine("GO");
                     // DateTime.Now is read per file, so headers can show different times.
                     contentSql.AppendLine($"/*此脚本由工具创建于:{DateTime.Now}*/");
-                    contentSql.AppendLine("/*文件: " + filePath.Replace(relativePath, "~/") + " 文件编码格式：" + openEncoding.ToString().Replace("System.Text.", string.Empty) + "*/");
+                    contentSql.AppendLine("/*文件: " + filePath.Replace(baseDirectory, "~/") + " 文件编码格式：" + openEncoding.ToString().Replace("System.Text.", string.Empty) + "*/");
                     contentSql.AppendLine(content);
                 }
             });
             Console.WriteLine($"共合并了{mergeCount}个文件");
             //在此应用程序执行的根目录（一般为debug目录下），创建合并后的文件，以UTF8编码保存，这样不会导致不同编码格式文件合并后中文乱码问题
-            string mergePath = relativePath + "sql合并文件_"+DateTime.Now.ToString("yyyyMMddHHmmss") + ".sql";
+            string mergePath = baseDirectory + "sql合并文件_"+DateTime.Now.ToString("yyyyMMddHHmmss") + ".sql";
             // Encoding.UTF8 writes a byte order mark, so readers can detect the encoding of the
             // merged file.
             File.WriteAllText(mergePath, contentSql.ToString(),Encoding.UTF8);
-            Console.Write("合并后的文件路径："+mergePath.Replace(relativePath,"~/"));
+            Console.Write("合并后的文件路径："+mergePath.Replace(baseDirectory,"~/"));
             // Keeps the console window open until Enter is pressed.
             Console.ReadLine();
         }
