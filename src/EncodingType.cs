@@ -18,9 +18,7 @@ namespace SQLMergeApp
         {
             using (FileStream fs = new FileStream(FILE_NAME, FileMode.Open, FileAccess.Read))
             {
-                System.Text.Encoding encode = GetEncoding(fs);
-                fs.Close();
-                return encode;
+                return GetEncoding(fs);
             }
         }
         /// <summary>
